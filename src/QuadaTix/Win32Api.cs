@@ -3,6 +3,11 @@ using System.Runtime.InteropServices;
 using System.Text;
 
 namespace Win32Api {
+	public struct Clock {
+		[DllImport("kernel32.dll")]
+		public static extern uint GetTickCount();
+	}
+//----------------------------------------------------------
 	public struct LOCALE {
 		public const int SYSTEM_DEFAULT = (0x0800);
 		public const int USER_DEFAULT = (0x0400);
@@ -148,6 +153,18 @@ namespace Win32Api {
 		public const int XBUTTON1	= 0x0020;
 		public const int XBUTTON2	= 0x0040;
 	}//struct
+//----------------------------------------------------------
+	[StructLayout(LayoutKind.Sequential)]
+	public struct PaintStruct
+	{
+		public IntPtr hdc;
+		public bool fErase;
+		public Rect rcPaint;
+		public bool fRestore;
+		public bool fIncUpdate;
+		[MarshalAs(UnmanagedType.ByValArray, SizeConst = 32)]
+		public byte[] rgbReserved;
+	}
 //----------------------------------------------------------
 	public struct PM {
 		public const int NOREMOVE	= (0x0000);

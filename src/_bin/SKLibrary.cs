@@ -300,7 +300,7 @@ namespace Tablet.SoftKeyboard.UI {
         }
 
         protected virtual void PickFonts() {
-            this.defaultFont = Control.DefaultFont;
+            this.defaultFont = (Font) Control.DefaultFont.Clone();
 
             foreach (int i in Enum.GetValues(typeof(KeyFont))) {
                 this.scaledFont[i] = new Font(this.defaultFont.FontFamily, this.MaximumFontSize, this.defaultFont.Style, GraphicsUnit.Point);
@@ -404,6 +404,12 @@ namespace Tablet.SoftKeyboard.UI {
         Unknown = 3,
     }
 
+    public enum KeyboardVirtualKeys {
+        VK_SHIFT = 0x10,
+        VK_CAPITAL = 0x14,
+        VK_NUMLOCK = 0x90,
+    }
+
     public enum LayoutType {
         Unknown = 0,
         Standard = 1,
@@ -452,6 +458,17 @@ namespace Tablet.SoftKeyboard.BusinessLogic {
         SoftSticky = 1,
         HardSticky = 2,
         All = 3,
+    }
+
+    public enum WtsSessionChange {
+        ConsoleConnect = 1,
+        ConsoleDisconnect = 2,
+        RemoteConnect = 3,
+        RemoteDisconnect = 4,
+        SessionLogon = 5,
+        SessionLogoff = 6,
+        SessionLock = 7,
+        SessionUnlock = 8,
     }
 }
 
@@ -636,8 +653,8 @@ namespace Win32Api {
 
         [DllImport("user32.dll", EntryPoint="ToUnicodeEx")]
         public static extern int ToUnicodeEx(
-            ushort wVirtKey, 
-            ushort wScanCode, 
+            uint wVirtKey, 
+            uint wScanCode, 
             byte[] lpKeyState, 
             [Out] [MarshalAs(UnmanagedType.LPWStr)] StringBuilder pwszBuff, 
             int cchBuff, 

@@ -834,14 +834,18 @@ namespace Tablet.SoftKeyboard.UI
 			}
 
 				
-			Font keyFont = layout.KeyboardUI.GetMaximumFont( fontSizeChecked );
+			Font maximumFont = layout.KeyboardUI.GetMaximumFont( fontSizeChecked );
+			Font keyFont = maximumFont;
 
 			drawOnlyCenteredKeyCap = ( ShiftedLabel == null || ShiftedLabel == "" );
 
 			bool canDraw = MeasureString( graphics, keyFont, keyFaceRectangle );
 			while( !canDraw && keyFont.Size > KeyboardUserInterface.KeyboardSkin.MinimumFontSize )
 			{
-				keyFont.Dispose();
+				if( keyFont != maximumFont )
+				{
+					keyFont.Dispose();
+				}
 				keyFont = new Font( keyFont.FontFamily, keyFont.Size - 1 );
 				canDraw = MeasureString( graphics, keyFont, keyFaceRectangle );
 			}

@@ -760,7 +760,7 @@ namespace Tablet.SoftKeyboard.UI
 						this.logic.OnApplicationEvent(key, true);
 						this.logic.OnApplicationEvent(key, false);
 					}
-					else if (key.ApplicationEvent == ApplicationEventType.ChangeKeyboard)
+					else if (key.ApplicationEvent == ApplicationEventType.System)
 					{
 						// System event
 						this.logic.OnSystemApplicationEvent(key, true);
@@ -1642,7 +1642,7 @@ namespace Tablet.SoftKeyboard.UI
 		{
 			get
 			{
-				return Tablet.SoftKeyboard.Win32Api.Window.ToScreen(this.keyboardPosition, this.Hwnd);
+				return Win32Api.Window.ToScreen(this.keyboardPosition, this.Hwnd);
 			}
 		}
 
@@ -1757,7 +1757,7 @@ namespace Tablet.SoftKeyboard.UI
 			int y)
 		{
 			int index = -1;
-			Win32Api.Point location = Tablet.SoftKeyboard.Win32Api.Window.ToClient(x, y, Hwnd);
+			Win32Api.Point location = Win32Api.Window.ToClient(x, y, Hwnd);
 			long scanCodePosition = GetPosition(location.x, location.y);
 			if ((scanCodePosition < 0) || (scanCodePosition >= this.layout.ScanCodePosition.GetLength(0)))
 			{
