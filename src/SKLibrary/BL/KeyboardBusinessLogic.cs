@@ -76,6 +76,8 @@ namespace Tablet.SoftKeyboard.BusinessLogic {
         public KeyboardBusinessLogic(Control keyboardWindow) {
             this.keyboardWindow = keyboardWindow;
             this.keyboardWindowHook = new KeyboardWindow(this);
+            // The keyboard window is never active: show its tooltips all the same.
+            this.toolTip.ShowAlways = true;
 
             keyboardWindow.HandleCreated += new EventHandler(WindowHandleCreated);
             keyboardWindow.HandleDestroyed += new EventHandler(WindowHandleDestroyed);
@@ -204,6 +206,7 @@ namespace Tablet.SoftKeyboard.BusinessLogic {
         private void WindowResize(object sender, EventArgs e) {
             if (this.isInitialized && Resize != null) {
                 Resize(this, new ResizeEventArgs(this.keyboardWindow.ClientRectangle));
+                this.keyboardWindow.Invalidate();
             }
         }
 

@@ -12,11 +12,14 @@ namespace Tablet.SoftKeyboard.UI
 		/// <returns>whether the labels fit in the key face</returns>
 		private bool MeasureString( Graphics graphics, Font font, RectangleF keyFaceRectangle )
 		{
-			SizeF primarySize = graphics.MeasureString( displayLabel, font );
+			// A pixel of room on each side: the label rectangles are rounded to whole pixels when drawn,
+			// and a line that does not fit whole is not drawn.
+			SizeF room = new SizeF( 2, 2 );
+			SizeF primarySize = graphics.MeasureString( displayLabel, font ) + room;
 			SizeF secondarySize = SizeF.Empty;
 			if( shiftedLabel != null && shiftedLabel != "" )
 			{
-				secondarySize = graphics.MeasureString( shiftedLabel, font );
+				secondarySize = graphics.MeasureString( shiftedLabel, font ) + room;
 			}
 
 			primaryRect = new RectangleF(
