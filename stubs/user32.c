@@ -23,7 +23,6 @@ uint32_t stub_layout = LAYOUT_US;
 #define KEYEVENTF_UNICODE      0x0004
 #define KEYEVENTF_SCANCODE     0x0008
 #define MOUSEEVENTF_LEFTDOWN   0x0002
-#define MOUSEEVENTF_LEFTUP     0x0004
 
 typedef struct { int32_t dx, dy; uint32_t mouseData, flags, time; uintptr_t extraInfo; } MOUSEINPUT;
 typedef struct { uint16_t virtualKey, scanCode; uint32_t flags, time; uintptr_t extraInfo; } KBDINPUT;

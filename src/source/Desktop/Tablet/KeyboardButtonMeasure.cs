@@ -1,4 +1,3 @@
-using System;
 using System.Drawing;
 
 namespace Tablet.SoftKeyboard.UI
