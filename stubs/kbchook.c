@@ -16,6 +16,7 @@
 #define KEY_EVENT_MESSAGE        0xC101
 #define LANGUAGE_CHANGE_MESSAGE  0xC102
 #define ALTGR_MESSAGE            0xC103
+#define SCAN_MESSAGE             0xC104
 
 static void *advisedWindow;
 static int isFunctionKeyPressed;
@@ -35,6 +36,8 @@ int UnadviseHook(void)
 int KeyEventMessageID(void) { return KEY_EVENT_MESSAGE; }
 int LanguageChangeMessageID(void) { return LANGUAGE_CHANGE_MESSAGE; }
 int AltGrMessageID(void) { return ALTGR_MESSAGE; }
+/* Nothing sets the hook's scan mode, so no scan message is posted. */
+int ScanMessageID(void) { return SCAN_MESSAGE; }
 
 int KbcGetKeyboardState(unsigned char *keyState)
 {

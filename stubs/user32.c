@@ -357,42 +357,71 @@ int ShowCursor(int show)
     return show ? ++cursorCount : --cursorCount;
 }
 
-/* One screen: client coordinates equal screen coordinates. */
-int ClientToScreen(void *window, POINT *point) { return 1; }
-int ScreenToClient(void *window, POINT *point) { return 1; }
+typedef void *(*RuntimeInvoke)(void *, void *, void **, void **);
+static RuntimeInvoke runtimeInvoke;
+
+/* Native code reaches Mono's Windows Forms through the embedding API: a static method of XplatUI. */
+static void *xplatui_method(const char *name, int parameterCount)
+{
+    typedef void *(*ImageLoaded)(const char *);
+    typedef void *(*ClassFromName)(void *, const char *, const char *);
+    typedef void *(*MethodFromName)(void *, const char *, int);
+    ImageLoaded imageLoaded = (ImageLoaded) dlsym(RTLD_DEFAULT, "mono_image_loaded");
+    ClassFromName classFromName = (ClassFromName) dlsym(RTLD_DEFAULT, "mono_class_from_name");
+    MethodFromName methodFromName = (MethodFromName) dlsym(RTLD_DEFAULT, "mono_class_get_method_from_name");
+    void *image = imageLoaded != NULL ? imageLoaded("System.Windows.Forms") : NULL;
+    void *xplatUI = image != NULL ? classFromName(image, "System.Windows.Forms", "XplatUI") : NULL;
+
+    runtimeInvoke = (RuntimeInvoke) dlsym(RTLD_DEFAULT, "mono_runtime_invoke");
+    return xplatUI != NULL && runtimeInvoke != NULL ? methodFromName(xplatUI, name, parameterCount) : NULL;
+}
+
+static int xplatui_invoke(void *method, void **arguments)
+{
+    void *exception = NULL;
+
+    if (method == NULL)
+        return 0;
+    runtimeInvoke(method, NULL, arguments, &exception);
+    return exception == NULL;
+}
+
+/* Converts between a window's client area and the screen, as Mono's Windows Forms places the window. */
+static int xplatui_convert(void **method, const char *name, void *window, POINT *point)
+{
+    void *arguments[3] = { &window, &point->x, &point->y };
+
+    if (*method == NULL)
+        *method = xplatui_method(name, 3);
+    return xplatui_invoke(*method, arguments);
+}
+
+int ClientToScreen(void *window, POINT *point)
+{
+    static void *clientToScreen;
+    return xplatui_convert(&clientToScreen, "ClientToScreen", window, point);
+}
+
+int ScreenToClient(void *window, POINT *point)
+{
+    static void *screenToClient;
+    return xplatui_convert(&screenToClient, "ScreenToClient", window, point);
+}
 
 int64_t PostMessage(void *window, uint32_t message, int64_t wParam, void *lParam)
 {
     return stub_post_message(window, message, (intptr_t) wParam, (intptr_t) lParam);
 }
 
-/* Native code reaches a form's message queue through Mono's embedding API. */
 int stub_post_message(void *hwnd, uint32_t message, intptr_t wParam, intptr_t lParam)
 {
-    typedef void *(*ImageLoaded)(const char *);
-    typedef void *(*ClassFromName)(void *, const char *, const char *);
-    typedef void *(*MethodFromName)(void *, const char *, int);
-    typedef void *(*RuntimeInvoke)(void *, void *, void **, void **);
     static void *postMessage;
-    static RuntimeInvoke runtimeInvoke;
     int32_t msg = (int32_t) message;
     void *arguments[4] = { &hwnd, &msg, &wParam, &lParam };
-    void *exception = NULL;
 
-    if (postMessage == NULL) {
-        ImageLoaded imageLoaded = (ImageLoaded) dlsym(RTLD_DEFAULT, "mono_image_loaded");
-        ClassFromName classFromName = (ClassFromName) dlsym(RTLD_DEFAULT, "mono_class_from_name");
-        MethodFromName methodFromName = (MethodFromName) dlsym(RTLD_DEFAULT, "mono_class_get_method_from_name");
-        void *image = imageLoaded != NULL ? imageLoaded("System.Windows.Forms") : NULL;
-        void *xplatUI = image != NULL ? classFromName(image, "System.Windows.Forms", "XplatUI") : NULL;
-
-        runtimeInvoke = (RuntimeInvoke) dlsym(RTLD_DEFAULT, "mono_runtime_invoke");
-        postMessage = xplatUI != NULL ? methodFromName(xplatUI, "PostMessage", 4) : NULL;
-        if (postMessage == NULL || runtimeInvoke == NULL)
-            return 0;
-    }
-    runtimeInvoke(postMessage, NULL, arguments, &exception);
-    return exception == NULL;
+    if (postMessage == NULL)
+        postMessage = xplatui_method("PostMessage", 4);
+    return xplatui_invoke(postMessage, arguments);
 }
 
 /* ---------------------------------------------------------------- kernel32 */

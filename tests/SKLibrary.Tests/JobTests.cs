@@ -244,20 +244,31 @@ namespace SKLibrary.Tests
 		{
 			using (KeyboardHost host = new KeyboardHost())
 			{
+				host.Form.Location = new Point(150, 100);
+				KeyboardHost.Pump();
+				BusinessLogicAccessibleObject keyboard = new BusinessLogicAccessibleObject(host.Keyboard);
+				keyboard.SetHwnd(host.Form.Handle);
 				host.Render();
-				Point center = host.Center(0x1E);
-				AccessibleObject key = host.Keyboard.HitTest(center.X, center.Y);
+				Point origin = host.Form.PointToScreen(Point.Empty);
+				Assert.Equal(new Point(150, 100), origin);
+
+				Point center = host.Form.PointToScreen(host.Center(0x1E));
+				AccessibleObject key = keyboard.HitTest(center.X, center.Y);
 				Assert.Same(host.Button(0x1E), key);
 				Assert.Equal("a", key.Name);
 				Assert.Equal(AccessibleRole.PushButton, key.Role);
 				Assert.Equal(AccessibleStates.Valid, key.State);
-				Assert.Equal(Rectangle.Ceiling(host.Button(0x1E).Path.GetBounds()), key.Bounds);
+				Rectangle bounds = Rectangle.Ceiling(host.Button(0x1E).Path.GetBounds());
+				bounds.Offset(origin);
+				Assert.Equal(bounds, key.Bounds);
 				Assert.Same(host.Keyboard.Buttons[1], ((AccessibleObject) host.Keyboard.Buttons[0]).Navigate(AccessibleNavigation.Next));
 
-				Assert.Equal("Soft Keyboard", host.Keyboard.Name);
-				Assert.Equal(host.Keyboard.KeyboardPosition, host.Keyboard.Bounds);
-				Assert.Equal(107, host.Keyboard.GetChildCount());
-				Assert.Same(host.Keyboard.Buttons[106], host.Keyboard.Navigate(AccessibleNavigation.LastChild));
+				Assert.Equal("Soft Keyboard", keyboard.Name);
+				Rectangle position = host.Keyboard.KeyboardPosition;
+				position.Offset(origin);
+				Assert.Equal(position, keyboard.Bounds);
+				Assert.Equal(107, keyboard.GetChildCount());
+				Assert.Same(host.Keyboard.Buttons[106], keyboard.Navigate(AccessibleNavigation.LastChild));
 
 				key.DoDefaultAction();
 				Assert.Equal("a", host.Output);
@@ -346,6 +357,7 @@ namespace SKLibrary.Tests
 				Assert.Equal("h\u00E9a[click 10,20]", host.Output);
 				Assert.Equal(0x41, KeyboardSystemInteraction.ScancodeToVKCode(0x1E));
 				Assert.Equal(0x1E, KeyboardSystemInteraction.VKCodeToScancode(0x41));
+				Assert.DoesNotContain(KeyboardSystemInteraction.ScanMessageID(), new int[] { KeyboardSystemInteraction.KeyEventMessageID(), KeyboardSystemInteraction.LanguageChangeMessageID(), KeyboardSystemInteraction.AltGrMessageID() });
 			}
 		}
 
