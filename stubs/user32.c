@@ -22,7 +22,9 @@ uint32_t stub_layout = LAYOUT_US;
 #define KEYEVENTF_KEYUP        0x0002
 #define KEYEVENTF_UNICODE      0x0004
 #define KEYEVENTF_SCANCODE     0x0008
+#define MOUSEEVENTF_MOVE       0x0001
 #define MOUSEEVENTF_LEFTDOWN   0x0002
+#define MOUSEEVENTF_ABSOLUTE   0x8000
 
 typedef struct { int32_t dx, dy; uint32_t mouseData, flags, time; uintptr_t extraInfo; } MOUSEINPUT;
 typedef struct { uint16_t virtualKey, scanCode; uint32_t flags, time; uintptr_t extraInfo; } KBDINPUT;
@@ -242,6 +244,8 @@ static void take_keyboard_input(const KBDINPUT *input)
     hook_report_key(isDown, virtualKey, scanCode, isExtended);
 }
 
+static void take_mouse_input(const MOUSEINPUT *input);
+
 /* ---------------------------------------------------------------- user32 */
 
 uint32_t SendInput(uint32_t inputCount, const unsigned char *inputs, int size)
@@ -252,8 +256,8 @@ uint32_t SendInput(uint32_t inputCount, const unsigned char *inputs, int size)
         const INPUT *input = (const INPUT *) (inputs + i * size);
         if (input->type == 1)
             take_keyboard_input(&input->data.ki);
-        else if (input->type == 0 && (input->data.mi.flags & MOUSEEVENTF_LEFTDOWN))
-            write_output("[click %d,%d]", input->data.mi.dx, input->data.mi.dy);
+        else if (input->type == 0)
+            take_mouse_input(&input->data.mi);
     }
     return inputCount;
 }
@@ -406,6 +410,35 @@ int ScreenToClient(void *window, POINT *point)
 {
     static void *screenToClient;
     return xplatui_convert(&screenToClient, "ScreenToClient", window, point);
+}
+
+/* A mouse input moves the real pointer (absolute only: 0 to 65536 spans the screen); a left
+   button down is a click where the pointer is. */
+static void take_mouse_input(const MOUSEINPUT *input)
+{
+    typedef int32_t *(*Unbox)(void *);
+    static void *virtualScreen, *setCursorPos, *getCursorPos;
+    Unbox unbox = (Unbox) dlsym(RTLD_DEFAULT, "mono_object_unbox");
+    void *window = NULL, *exception = NULL, *screen;
+    int32_t x, y;
+    void *arguments[3] = { &window, &x, &y };
+
+    if (virtualScreen == NULL) {
+        virtualScreen = xplatui_method("get_VirtualScreen", 0);
+        setCursorPos = xplatui_method("SetCursorPos", 3);
+        getCursorPos = xplatui_method("GetCursorPos", 3);
+    }
+    if ((input->flags & MOUSEEVENTF_MOVE) && (input->flags & MOUSEEVENTF_ABSOLUTE) && virtualScreen != NULL) {
+        screen = runtimeInvoke(virtualScreen, NULL, NULL, &exception);
+        if (exception == NULL) {
+            /* System.Drawing.Rectangle: x, y, width, height */
+            x = (int32_t) ((int64_t) input->dx * unbox(screen)[2] / 65536);
+            y = (int32_t) ((int64_t) input->dy * unbox(screen)[3] / 65536);
+            xplatui_invoke(setCursorPos, arguments);
+        }
+    }
+    if ((input->flags & MOUSEEVENTF_LEFTDOWN) && xplatui_invoke(getCursorPos, arguments))
+        write_output("[click %d,%d]", x, y);
 }
 
 int64_t PostMessage(void *window, uint32_t message, int64_t wParam, void *lParam)

@@ -268,6 +268,7 @@ namespace SKLibrary.Tests
 				position.Offset(origin);
 				Assert.Equal(position, keyboard.Bounds);
 				Assert.Equal(107, keyboard.GetChildCount());
+				Assert.Same(host.Keyboard.Buttons[0], keyboard.GetChild(0));
 				Assert.Same(host.Keyboard.Buttons[106], keyboard.Navigate(AccessibleNavigation.LastChild));
 
 				key.DoDefaultAction();
@@ -288,6 +289,8 @@ namespace SKLibrary.Tests
 				Point q = FaceOf(host, 0x10);
 				Assert.Equal(scan, bitmap.GetPixel(a.X, a.Y).ToArgb());
 				Assert.Equal(rest, bitmap.GetPixel(q.X, q.Y).ToArgb());
+				((Block) host.Keyboard.Blocks[0]).HighlightBlock(true);
+				Assert.True(((Block) host.Keyboard.Blocks[0]).IsHighlighted);
 				((Block) host.Keyboard.Blocks[0]).HighlightBlock(false);
 
 				KeyboardButton space = host.Button(0x39);
@@ -353,8 +356,8 @@ namespace SKLibrary.Tests
 			{
 				KeyboardSystemInteraction.SendInput("h\u00E9");
 				KeyboardSystemInteraction.SendKey(0x1E, true, true);
-				KeyboardSystemInteraction.SendMouseClick(10, 20);
-				Assert.Equal("h\u00E9a[click 10,20]", host.Output);
+				KeyboardSystemInteraction.SendMouseClick(600, 400);
+				Assert.Equal("h\u00E9a[click 600,400]", host.Output);
 				Assert.Equal(0x41, KeyboardSystemInteraction.ScancodeToVKCode(0x1E));
 				Assert.Equal(0x1E, KeyboardSystemInteraction.VKCodeToScancode(0x41));
 				Assert.DoesNotContain(KeyboardSystemInteraction.ScanMessageID(), new int[] { KeyboardSystemInteraction.KeyEventMessageID(), KeyboardSystemInteraction.LanguageChangeMessageID(), KeyboardSystemInteraction.AltGrMessageID() });

@@ -51,6 +51,10 @@ namespace SKLibrary.Tests
 				host.Post(KeyboardSystemInteraction.LanguageChangeMessageID(), 0, 0x04090409);
 				host.Post(KeyboardSystemInteraction.LanguageChangeMessageID(), 0, 0x04070407);
 				Assert.Equal("US-International", host.Keyboard.KeyboardName);
+				// Japanese asks the registry for its keyboard driver, which this machine lacks.
+				host.Post(KeyboardSystemInteraction.LanguageChangeMessageID(), 0, 0x04090409);
+				host.Post(KeyboardSystemInteraction.LanguageChangeMessageID(), 0, 0x04110411);
+				Assert.Equal("US-International", host.Keyboard.KeyboardName);
 			}
 
 			XmlDocument document = new XmlDocument();

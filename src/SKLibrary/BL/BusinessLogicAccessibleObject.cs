@@ -78,11 +78,7 @@ namespace Tablet.SoftKeyboard.BusinessLogic {
         }
 
         public override AccessibleObject GetChild(int index) {
-            if(0 == index) {
-                return this;
-            } else {
-                return keyboardUi.GetChild(index);
-            }
+            return keyboardUi.GetChild(index);
         }
 
         public override int GetChildCount() {

@@ -113,13 +113,16 @@ namespace Tablet.SoftKeyboard.SystemInteraction {
             RegistryKey     key = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Services\\i8042prt\\Parameters");					        
             
                                     
-            if ((languageID & 0xFFFF) == 0x0411) {
+            if ((languageID & 0xFFFF) == 0x0411 && key != null && key.GetValue("LayerDriver JPN") != null) {
                 // See if it is 101 or 106 key
                 String strKb = key.GetValue("LayerDriver JPN").ToString().ToLower();
 
                 if (strKb != "kbd106.dll" && strKb != "kbd106n.dll") {
                     keyboardType = KeyboardType.USInternational;
                 }                        
+            }
+            if (key != null) {
+                key.Close();
             }
             return keyboardType;
         }
@@ -329,12 +332,13 @@ namespace Tablet.SoftKeyboard.SystemInteraction {
             Keyboard.INPUT[] inputs = new Keyboard.INPUT[1];
         
             inputs[0].type = 0; // INPUT_MOUSE
-            inputs[0].data.mi.dx = x;
-            inputs[0].data.mi.dy = y;
+            // absolute coordinates are normalized: 0 to 65536 spans the primary screen
+            inputs[0].data.mi.dx = (int)Math.Ceiling(x * 65536.0 / Screen.PrimaryScreen.Bounds.Width);
+            inputs[0].data.mi.dy = (int)Math.Ceiling(y * 65536.0 / Screen.PrimaryScreen.Bounds.Height);
         
 
-            //left click: MOUSEEVENTF_ABSOLUTE | MOUSEEVENTF_LEFTDOWN or MOUSEEVENTF_LEFTUP
-            inputs[0].data.mi.dwFlags = (uint)(0x8000 | 
+            //left click: MOUSEEVENTF_ABSOLUTE | MOUSEEVENTF_MOVE | MOUSEEVENTF_LEFTDOWN or MOUSEEVENTF_LEFTUP
+            inputs[0].data.mi.dwFlags = (uint)(0x8000 | 0x0001 |
                 (isButtonDown ? 0x0002 : 0x0004));
 
             inputs[0].data.mi.dwExtraInfo = userDefinedInfo;

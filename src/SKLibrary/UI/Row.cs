@@ -33,6 +33,7 @@ namespace Tablet.SoftKeyboard.UI {
         }
 
         public void HighlightRow(bool canHighlight) {
+            isHighlighted = canHighlight;
             foreach (KeyboardButton currButton in buttons) {
                 currButton.IsScanHighlightOn = canHighlight;
             }

@@ -45,6 +45,7 @@ namespace Tablet.SoftKeyboard.UI
 		/// <param name="canHighlight">True if the block should be highlighted, false to un-highlight the block.</param>
 		public void HighlightBlock(bool canHighlight)
 		{
+			isHighlighted = canHighlight;
 			foreach(Row row in rows)
 			{
 				row.HighlightRow(canHighlight);
