@@ -441,9 +441,9 @@ static void take_mouse_input(const MOUSEINPUT *input)
         write_output("[click %d,%d]", x, y);
 }
 
-int64_t PostMessage(void *window, uint32_t message, int64_t wParam, void *lParam)
+int PostMessage(void *window, uint32_t message, intptr_t wParam, intptr_t lParam)
 {
-    return stub_post_message(window, message, (intptr_t) wParam, (intptr_t) lParam);
+    return stub_post_message(window, message, wParam, lParam);
 }
 
 int stub_post_message(void *hwnd, uint32_t message, intptr_t wParam, intptr_t lParam)
@@ -504,13 +504,18 @@ int IsThemeActive(void)
     return getenv("WIN32_STUB_CLASSIC") == NULL;
 }
 
-int64_t PlaySound(const char *soundName, int moduleId, int flags)
+int PlaySound(const char *soundName, void *module, int flags)
 {
     fprintf(stderr, "PlaySound: %s\n", soundName != NULL ? soundName : "");
     return 1;
 }
 
 int WTSRegisterSessionNotification(void *window, uint32_t flags)
+{
+    return 1;
+}
+
+int WTSUnRegisterSessionNotification(void *window)
 {
     return 1;
 }

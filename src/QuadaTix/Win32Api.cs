@@ -225,7 +225,7 @@ namespace Win32Api {
 //----------------------------------------------------------
 	public struct Sounds {
 		[DllImport("winmm.dll")]
-		public static extern long PlaySound (string soundName, int moduleID, int flags);
+		public static extern bool PlaySound (string soundName, IntPtr moduleID, int flags);
 	}
 //----------------------------------------------------------
 	public struct TerminalServices {
@@ -234,6 +234,9 @@ namespace Win32Api {
 
 		[DllImport("wtsapi32.dll")]
 		public static extern bool WTSRegisterSessionNotification (IntPtr hwnd, uint dwFlags);
+
+		[DllImport("wtsapi32.dll")]
+		public static extern bool WTSUnRegisterSessionNotification (IntPtr hwnd);
 	}
 //----------------------------------------------------------
 	public struct VK

@@ -699,16 +699,16 @@ namespace Win32Api {
     }
 
     public struct Hook {
-        public delegate long HookProc(int nCode, int wParam, IntPtr lParam);
+        public delegate IntPtr HookProc(int nCode, IntPtr wParam, IntPtr lParam);
 
         [DllImport("user32.dll", EntryPoint = "CallNextHookEx")]
-        static public extern long CallNextHookEx(long hHook, long nCode, long wParam, IntPtr lParam);
+        static public extern IntPtr CallNextHookEx(IntPtr hHook, int nCode, IntPtr wParam, IntPtr lParam);
 
         [DllImport("user32.dll", EntryPoint = "SetWindowsHookEx")]
-        static public extern long SetWindowsHookEx(int idHook, HookProc lpfn, long hmod, int dwThreadId);
+        static public extern IntPtr SetWindowsHookEx(int idHook, HookProc lpfn, IntPtr hmod, int dwThreadId);
 
         [DllImport("user32.dll", EntryPoint = "UnhookWindowsHookEx")]
-        static public extern long UnhookWindowsHookEx(long hHook);
+        static public extern bool UnhookWindowsHookEx(IntPtr hHook);
 
         /* ----------------------------------------------------------------
         HookCwpStruct -- message data passed to a WH_CALLWNDPROC hook

@@ -83,7 +83,7 @@ namespace SKLibrary.Tests
 		/// <summary>Posts a message to the form, as Windows or another program would, and handles it.</summary>
 		public void Post(int message, long wParam, long lParam)
 		{
-			Window.PostMessage(Form.Handle, (uint) message, wParam, (IntPtr) lParam);
+			Window.PostMessage(Form.Handle, (uint) message, (IntPtr) wParam, (IntPtr) lParam);
 			Pump();
 		}
 

@@ -146,7 +146,7 @@ namespace Tablet.SoftKeyboard.BusinessLogic {
         /// Plays the key click sound asynchronously.
         /// </summary>
         public void PlayClickSound() {
-            Sounds.PlaySound(clickSoundName, 0, SND.ALIAS | SND.ASYNC | SND.NODEFAULT);
+            Sounds.PlaySound(clickSoundName, IntPtr.Zero, SND.ALIAS | SND.ASYNC | SND.NODEFAULT);
         }
 
         private void WindowHandleCreated(object sender, EventArgs e) {
@@ -169,6 +169,7 @@ namespace Tablet.SoftKeyboard.BusinessLogic {
         private void WindowHandleDestroyed(object sender, EventArgs e) {
             this.isInitialized = false;
             KeyboardSystemInteraction.UnadviseHook();
+            TerminalServices.WTSUnRegisterSessionNotification(this.keyboardWindowHook.Handle);
             this.keyboardWindowHook.ReleaseHandle();
         }
 

@@ -9,7 +9,7 @@ namespace Tablet.SoftKeyboard.BusinessLogic {
         string componentName = "";
         private Guid guid = new Guid();
 
-        TextWriterTraceListener traceListener = new TextWriterTraceListener(Console.Out);
+        static TextWriterTraceListener traceListener = new TextWriterTraceListener(Console.Out);
 
         DateTime markedTime = DateTime.Now;
 
@@ -18,13 +18,15 @@ namespace Tablet.SoftKeyboard.BusinessLogic {
         * Keyboard Performance graphing methods
         *---------------------------------------------*/
         public KeyboardPerformance() {
-            Trace.Listeners.Add(traceListener);
+            if (!Trace.Listeners.Contains(traceListener))
+                Trace.Listeners.Add(traceListener);
             Trace.AutoFlush = true;
         }
         public KeyboardPerformance(string componentName, Guid guid) {
             this.guid = guid;
             this.componentName = componentName;
-            Trace.Listeners.Add(traceListener);
+            if (!Trace.Listeners.Contains(traceListener))
+                Trace.Listeners.Add(traceListener);
             Trace.AutoFlush = true;
         }
 

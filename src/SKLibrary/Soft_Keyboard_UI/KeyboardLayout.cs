@@ -674,6 +674,7 @@ namespace Tablet.SoftKeyboard.UI
             }
 
             PointF[] buttonPathPoints = buttonPath.PathData.Points;
+            buttonPath.Dispose();
             if(buttonPathPoints.Length>0)
             {
 				PointF[] mergedPath = MergeRectangles(buttonPathPoints);
@@ -824,8 +825,9 @@ namespace Tablet.SoftKeyboard.UI
 			int i = 0;
 			ArrayList scanCodeList = new ArrayList();
 
-			foreach(long scanCode in scanCodePosition)
+			for(int position = 0; position < scanCodePosition.GetLength(0); position++)
 			{
+				long scanCode = scanCodePosition[position, 0];
 				if(scanCodeList.Count > 0)
 				{
 					for(i = 0; i < scanCodeList.Count; i++)

@@ -179,7 +179,7 @@ namespace Win32Api {
         /// <param name="lparam"></param>
         /// <returns></returns>
         [DllImport("user32.dll")]
-        public static extern long SendMessage(IntPtr hwnd, uint msg, Int64 wparam, IntPtr lparam);
+        public static extern IntPtr SendMessage(IntPtr hwnd, uint msg, IntPtr wparam, IntPtr lparam);
 
         /// <summary>
         /// Wrapper for PostMessage
@@ -190,7 +190,7 @@ namespace Win32Api {
         /// <param name="lparam"></param>
         /// <returns></returns>
         [DllImport("user32.dll")]
-        public static extern long PostMessage(IntPtr hwnd, uint msg, Int64 wparam, IntPtr lparam);
+        public static extern bool PostMessage(IntPtr hwnd, uint msg, IntPtr wparam, IntPtr lparam);
 
         /// <summary>
         /// Wrapper for SelectObject

@@ -108,6 +108,10 @@ namespace Tablet.SoftKeyboard.UI
 			{
 				this.path = value;
 				this.cachePathPathPoints = null;
+				if( this.cacheFillPath != null )
+				{
+					this.cacheFillPath.Dispose();
+				}
 				this.cacheFillPath = null;
 				if( value != null )
 				{
@@ -662,7 +666,7 @@ namespace Tablet.SoftKeyboard.UI
 					{
 						keyState[(int)KeyboardVirtualKeys.VK_SHIFT] |= 0x80;
 						shiftedLabel = GetLabel( key.ScanCode, ref keyState, true, true, false );
-						keyState[(int)KeyboardVirtualKeys.VK_SHIFT] = (byte)( keyState[0xA0] & ~0x80 );
+						keyState[(int)KeyboardVirtualKeys.VK_SHIFT] = (byte)( keyState[(int)KeyboardVirtualKeys.VK_SHIFT] & ~0x80 );
 					}
 					else if(( SystemCustomLayout( layout.KeyboardUI.LanguageID ) ))
 					{
@@ -765,6 +769,7 @@ namespace Tablet.SoftKeyboard.UI
 			antialiasedFormat.LineAlignment = StringAlignment.Far;
 
 			Font keyFont = GetBestFitFont( keyFaceRectangle, graphics );
+			Font labelFont = new Font( keyFont.FontFamily, keyFont.Size );
 			
 			if( drawOnlyCenteredKeyCap )
 			{
@@ -777,7 +782,7 @@ namespace Tablet.SoftKeyboard.UI
 
 				graphics.DrawString(
 					displayLabel,
-					new Font( keyFont.FontFamily, keyFont.Size ),
+					labelFont,
 					brush,
 					FloatToInt( primaryRect ),
 					antialiasedFormat );
@@ -799,7 +804,7 @@ namespace Tablet.SoftKeyboard.UI
 				// Draw Primary label
 				graphics.DrawString(
 					displayLabel,
-					new Font( keyFont.FontFamily, keyFont.Size ),
+					labelFont,
 					brush,
 					FloatToInt( primaryRect ),
 					antialiasedFormat );
@@ -808,11 +813,13 @@ namespace Tablet.SoftKeyboard.UI
 				// Draw Secondary label
 				graphics.DrawString(
 					shiftedLabel,
-					new Font( keyFont.FontFamily, keyFont.Size ),
+					labelFont,
 					brush,
 					FloatToInt( secondaryRect ),
 					antialiasedFormat );
 			}
+			labelFont.Dispose();
+			antialiasedFormat.Dispose();
 
 			return keyFont;
 		}
@@ -893,6 +900,7 @@ namespace Tablet.SoftKeyboard.UI
 				imageAttributes.SetRemapTable(map);
 				
 				graphics.DrawImage( bitmapPicture, rect, 0, 0, bitmapPicture.Width, bitmapPicture.Height, GraphicsUnit.Pixel, imageAttributes);
+				imageAttributes.Dispose();
 			}
 		}
 
@@ -1019,6 +1027,10 @@ namespace Tablet.SoftKeyboard.UI
 			makeFillPath = layout.CreatePath( makeFillPoints );
 			#endregion
 
+			if( cacheFillPath != null )
+			{
+				cacheFillPath.Dispose();
+			}
 			cacheFillPath = makeFillPath;
 			cacheFillPathCorner = corner;
 			return makeFillPath;

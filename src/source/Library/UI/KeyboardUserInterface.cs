@@ -1076,7 +1076,14 @@ namespace Tablet.SoftKeyboard.UI
 			this.keyboardDocument = new XmlDocument();
 			this.keyboardDocument.XmlResolver = null; // don't allow any external resources.
 			this.keyboardDocument.PreserveWhitespace = false;
-			this.keyboardDocument.Load(reader);
+			try
+			{
+				this.keyboardDocument.Load(reader);
+			}
+			finally
+			{
+				reader.Close();
+			}
 		}
 
 		/// <summary>
