@@ -18,15 +18,17 @@ namespace Tablet.SoftKeyboard.BusinessLogic {
         * Keyboard Performance graphing methods
         *---------------------------------------------*/
         public KeyboardPerformance() {
-            if (!Trace.Listeners.Contains(traceListener))
+            if (!Trace.Listeners.Contains(traceListener)) {
                 Trace.Listeners.Add(traceListener);
+            }
             Trace.AutoFlush = true;
         }
         public KeyboardPerformance(string componentName, Guid guid) {
             this.guid = guid;
             this.componentName = componentName;
-            if (!Trace.Listeners.Contains(traceListener))
+            if (!Trace.Listeners.Contains(traceListener)) {
                 Trace.Listeners.Add(traceListener);
+            }
             Trace.AutoFlush = true;
         }
 
