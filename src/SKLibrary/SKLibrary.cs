@@ -634,17 +634,17 @@ namespace Win32Api {
 
         // Constants
 
-        public const uint KEYEVENTF_EXTENDEDKEY = (uint)0x0001;
-        public const uint KEYEVENTF_KEYUP = (uint)0x0002;
-        public const uint KEYEVENTF_UNICODE = (uint)0x0004;
-        public const uint KEYEVENTF_SCANCODE = (uint)0x0008;
+        public const uint KEYEVENTF_EXTENDEDKEY = 0x0001;
+        public const uint KEYEVENTF_KEYUP = 0x0002;
+        public const uint KEYEVENTF_UNICODE = 0x0004;
+        public const uint KEYEVENTF_SCANCODE = 0x0008;
 
-        public const uint MOUSEEVENTF_LEFTDOWN = (uint)0x0002;
-        public const uint MOUSEEVENTF_LEFTUP = (uint)0x0004;
-        public const uint MOUSEEVENTF_ABSOLUTE = (uint)0x8000;
+        public const uint MOUSEEVENTF_LEFTDOWN = 0x0002;
+        public const uint MOUSEEVENTF_LEFTUP = 0x0004;
+        public const uint MOUSEEVENTF_ABSOLUTE = 0x8000;
 
-        public const uint INPUT_MOUSE = (uint)0;
-        public const uint INPUT_KEYBOARD = (uint)1;
+        public const uint INPUT_MOUSE = 0;
+        public const uint INPUT_KEYBOARD = 1;
 
         // Functions
 

@@ -88,7 +88,7 @@ namespace Tablet.SoftKeyboard.BusinessLogic {
         private KeyState state;
 
         /*************************
-         * ApplicationEvent Proerptie
+         * ApplicationEvent Property
          ************************/
         private ApplicationEventType applicationEvent = ApplicationEventType.None;
         public ApplicationEventType ApplicationEvent{

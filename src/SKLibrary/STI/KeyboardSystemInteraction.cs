@@ -128,7 +128,7 @@ namespace Tablet.SoftKeyboard.SystemInteraction {
         }
 
         public static Keyboard.INPUT[] ScanCodeToInputs(string source) {
-            return ToInputs(source, 8 /* KEYEVENTF_SCANCODE */, (UIntPtr)0);
+            return ToInputs(source, Keyboard.KEYEVENTF_SCANCODE, (UIntPtr)0);
         }
 
 		public static uint SendInput(string text) {
@@ -141,7 +141,7 @@ namespace Tablet.SoftKeyboard.SystemInteraction {
 				retval = Keyboard.SendInput(
 																		(uint)inputs.Length, 
 																		inputs, 
-																		Marshal.SizeOf((Keyboard.INPUT)inputs[0])		);
+																		Marshal.SizeOf(inputs[0])		);
 				#if DEBUG
 				Debug.Assert(retval == (uint)inputs.Length);
 				#endif
@@ -149,7 +149,7 @@ namespace Tablet.SoftKeyboard.SystemInteraction {
 			return retval;
 		}
 		public static Keyboard.INPUT[] StringToInputs(string source) {
-			return ToInputs(source, 4 /* KEYEVENTF_UNICODE */, (UIntPtr)0);
+			return ToInputs(source, Keyboard.KEYEVENTF_UNICODE, (UIntPtr)0);
 		}
 
         /// <summary>
@@ -195,7 +195,7 @@ namespace Tablet.SoftKeyboard.SystemInteraction {
 				uint time = Clock.GetTickCount();
 				int index = 0;
 				foreach(char ch in chars) {
-					inputs[index].type = 1; // INPUT_KEYBOARD
+					inputs[index].type = Keyboard.INPUT_KEYBOARD;
 					inputs[index].data.ki.vKey = 0;
 					inputs[index].data.ki.scanCode = ch;
 					inputs[index].data.ki.extraInfo = extrainfo;
@@ -203,7 +203,7 @@ namespace Tablet.SoftKeyboard.SystemInteraction {
 					inputs[index].data.ki.time = time++;
 					++index;
 					inputs[index] = inputs[index - 1];
-					inputs[index].data.ki.flags |= 2; // KEYEVENTF_KEYUP
+					inputs[index].data.ki.flags |= Keyboard.KEYEVENTF_KEYUP;
 
 					++index;
 				}
@@ -259,7 +259,7 @@ namespace Tablet.SoftKeyboard.SystemInteraction {
 			uint time = Clock.GetTickCount();
 			int index = 0;
 			foreach(byte vkCode in vkCodes) {
-				inputs[index].type = 1; // INPUT_KEYBOARD
+				inputs[index].type = Keyboard.INPUT_KEYBOARD;
 				inputs[index].data.ki.vKey = vkCode;
 				inputs[index].data.ki.scanCode = VKCodeToScancode(vkCode);
 				inputs[index].data.ki.extraInfo = extrainfo;
@@ -267,7 +267,7 @@ namespace Tablet.SoftKeyboard.SystemInteraction {
 				inputs[index].data.ki.time = time++;
 				++index;
 				inputs[index] = inputs[index - 1];
-				inputs[index].data.ki.flags |= 2; // KEYEVENTF_KEYUP
+				inputs[index].data.ki.flags |= Keyboard.KEYEVENTF_KEYUP;
 
 				++index;
 			}
@@ -279,15 +279,15 @@ namespace Tablet.SoftKeyboard.SystemInteraction {
         /// Method to create the input object for a key
         /// </summary>
         /// <param name="key"></param>
-        /// <param name="scancode"></param>
+        /// <param name="isScanCode"></param>
         /// <param name="keyUp"></param>
         /// <param name="extended"></param>
         /// <returns></returns>
-        public static Keyboard.INPUT[] KeyToInput(ushort key, bool scancode, bool keyUp, bool extended) {
+        public static Keyboard.INPUT[] KeyToInput(ushort key, bool isScanCode, bool keyUp, bool extended) {
             UIntPtr userDefinedInfo = (UIntPtr)1234;
             Keyboard.INPUT[] inputs = new Keyboard.INPUT[1];
 
-            inputs[0].type = 1; // INPUT_KEYBOARD
+            inputs[0].type = Keyboard.INPUT_KEYBOARD;
             inputs[0].data.ki.flags = 0;                      
             inputs[0].data.ki.extraInfo = userDefinedInfo;
 
@@ -295,12 +295,12 @@ namespace Tablet.SoftKeyboard.SystemInteraction {
             
             Thread.Sleep(1);
 
-            if (scancode){
+            if (isScanCode){
                 inputs[0].data.ki.vKey = ScancodeToVKCode(key);
                 inputs[0].data.ki.scanCode = key;
 
                 if (key != 0x36) {
-                    inputs[0].data.ki.flags |= 8; // KEYEVENTF_SCANCODE
+                    inputs[0].data.ki.flags |= Keyboard.KEYEVENTF_SCANCODE;
                 }
             } else {
                 inputs[0].data.ki.vKey = key;
@@ -308,12 +308,12 @@ namespace Tablet.SoftKeyboard.SystemInteraction {
             }
 
             if (keyUp) {
-                inputs[0].data.ki.flags |= 2; // KEYEVENTF_KEYUP
+                inputs[0].data.ki.flags |= Keyboard.KEYEVENTF_KEYUP;
 
             }
             
             if (extended) {
-                inputs[0].data.ki.flags |= 1; // KEYEVENTF_EXTENDEDKEY
+                inputs[0].data.ki.flags |= Keyboard.KEYEVENTF_EXTENDEDKEY;
             }
             
             return inputs;		
@@ -331,15 +331,15 @@ namespace Tablet.SoftKeyboard.SystemInteraction {
 
             Keyboard.INPUT[] inputs = new Keyboard.INPUT[1];
         
-            inputs[0].type = 0; // INPUT_MOUSE
+            inputs[0].type = Keyboard.INPUT_MOUSE;
             // absolute coordinates are normalized: 0 to 65536 spans the primary screen
             inputs[0].data.mi.dx = (int)Math.Ceiling(x * 65536.0 / Screen.PrimaryScreen.Bounds.Width);
             inputs[0].data.mi.dy = (int)Math.Ceiling(y * 65536.0 / Screen.PrimaryScreen.Bounds.Height);
         
 
             //left click: MOUSEEVENTF_ABSOLUTE | MOUSEEVENTF_MOVE | MOUSEEVENTF_LEFTDOWN or MOUSEEVENTF_LEFTUP
-            inputs[0].data.mi.dwFlags = (uint)(0x8000 | 0x0001 |
-                (isButtonDown ? 0x0002 : 0x0004));
+            inputs[0].data.mi.dwFlags = Keyboard.MOUSEEVENTF_ABSOLUTE | 0x0001 |
+                (isButtonDown ? Keyboard.MOUSEEVENTF_LEFTDOWN : Keyboard.MOUSEEVENTF_LEFTUP);
 
             inputs[0].data.mi.dwExtraInfo = userDefinedInfo;
             inputs[0].data.mi.time = Clock.GetTickCount();

@@ -984,8 +984,8 @@ namespace Tablet.SoftKeyboard.UI
 			{	//DEAD KEY - go through it again and don't apply accent
 				StringBuilder	deadStr = new StringBuilder("    ",4);
 				Win32Api.Keyboard.ToUnicodeEx(
-					(UInt32)virtualKeyCode,
-					(UInt32)scanCode,
+					virtualKeyCode,
+					scanCode,
 					keyState, 
 					deadStr, 
 					deadStr.Capacity, 
@@ -1008,15 +1008,15 @@ namespace Tablet.SoftKeyboard.UI
 			}
 
 			#region Generate path
-			int pointount = cachePathPathPoints.Length;
+			int pointCount = cachePathPathPoints.Length;
 			PointF[] makeFillPoints = null;
 			GraphicsPath makeFillPath;
 
-			ArrayList pointsToRemove = GetPointsToRemove( corner, pointount );
-			makeFillPoints = new PointF[ pointount - pointsToRemove.Count ];
+			ArrayList pointsToRemove = GetPointsToRemove( corner, pointCount );
+			makeFillPoints = new PointF[ pointCount - pointsToRemove.Count ];
 
 			int copyTo = 0;
-			for( int point = 0; point < pointount; point++ )
+			for( int point = 0; point < pointCount; point++ )
 			{
 				if( !pointsToRemove.Contains( point ) )
 				{

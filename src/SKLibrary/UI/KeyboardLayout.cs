@@ -251,7 +251,7 @@ namespace Tablet.SoftKeyboard.UI
 
 			Rectangle intersectRectangle = Rectangle.Intersect(keyboardUI.KeyboardPosition, paintRectangle);
 			if(intersectRectangle.IsEmpty)
-				return;//could not dreanw Rectangle = {X=0,Y=0,Width=0,Height=0}
+				return;//could not draw Rectangle = {X=0,Y=0,Width=0,Height=0}
 
 			if(!keyboardUI.KeyboardPosition.Equals(intersectRectangle))
 			{
@@ -337,8 +337,8 @@ namespace Tablet.SoftKeyboard.UI
 				{
 					if(drawPoints[i].Y < drawPoints[nextIndex].Y)
 					{
-						drawPoints[i].X = drawPoints[i].X - CellPadding.Right;;
-						drawPoints[nextIndex].X = drawPoints[nextIndex].X - CellPadding.Right;;
+						drawPoints[i].X = drawPoints[i].X - CellPadding.Right;
+						drawPoints[nextIndex].X = drawPoints[nextIndex].X - CellPadding.Right;
 					}
 					else if	(drawPoints[i].Y >= drawPoints[nextIndex].Y)
 					{
@@ -529,7 +529,7 @@ namespace Tablet.SoftKeyboard.UI
                 }
                 else if (node.LocalName == KeyDictionaryName && node.HasChildNodes && (node.FirstChild.LocalName == KeyNodeName))
                 {
-                    GridLength = ((gridRows * gridColumns));
+                    GridLength = gridRows * gridColumns;
                     scanCodePosition = new long[GridLength, 2];
                     
                     ExtractLayoutKeyDefinitions(node.ChildNodes, LayoutPrefix);
@@ -660,15 +660,15 @@ namespace Tablet.SoftKeyboard.UI
             foreach (int i in positions)
             {
                 //Get Row and Column
-                row = (int)(i / gridColumns);
-                column = (int)(i % gridColumns);
+                row = i / gridColumns;
+                column = i % gridColumns;
                 //Calcuate position
                 xAxis = rectangle.Left + (column * cellWidth);
                 yAxis = rectangle.Top + (row * cellHeight);
                 rectToAdd = new RectangleF((float)Math.Round(xAxis, 4),
                                             (float)Math.Round(yAxis, 4),
-                                            (float)Math.Round((double)cellWidth, 4),
-                                            (float)Math.Round((double)cellHeight, 4));//align to 4-th digit after ','
+                                            (float)Math.Round(cellWidth, 4),
+                                            (float)Math.Round(cellHeight, 4));//align to 4-th digit after ','
                 //Add Rectangle to draw path
                 buttonPath.AddRectangle(rectToAdd);
             }
@@ -972,10 +972,9 @@ namespace Tablet.SoftKeyboard.UI
 							button.ButtonIndex = buttonCount;
 							button.Positions = positionSet;
 
-							foreach (var position in button.Positions)
+							foreach (int position in button.Positions)
 							{
-								var L = Convert.ToInt64(position);
-								scanCodePosition[L, 1] = buttonCount;
+								scanCodePosition[position, 1] = buttonCount;
 							}
 
 							button.Tag = keyboardUI.KeyFromScanCode(scanCode);
@@ -984,11 +983,11 @@ namespace Tablet.SoftKeyboard.UI
 
 							if (gridColumns > 1)
 							{
-								row = Convert.ToInt32(((int)positionSet[0]) / gridColumns);
+								row = (int)positionSet[0] / gridColumns;
 								
 								if(blockEndPositions.Count > 1)
 								{
-									column = Convert.ToInt32(((int)positionSet[0]) % gridColumns);
+									column = (int)positionSet[0] % gridColumns;
 								}
 							}
 							

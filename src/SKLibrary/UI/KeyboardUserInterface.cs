@@ -693,8 +693,8 @@ namespace Tablet.SoftKeyboard.UI
 		/// <param name="minimumHeight">the minimum height</param>
 		public void GetPreferredSize(ref uint minimumWidth, ref uint minimumHeight)
 		{
-			minimumWidth = (uint) 150;
-			minimumHeight = (uint) 115;
+			minimumWidth = 150;
+			minimumHeight = 115;
 		}
 
 		/// <summary>
@@ -771,7 +771,7 @@ namespace Tablet.SoftKeyboard.UI
 						byte[] state = new byte[256];
 						KbcHook.KbcGetKeyboardState(state);
 
-						if (state[144] == 0)
+						if (state[Win32Api.VK.NUMLOCK] == 0)
 						{
 							// num lock is off, so we need to alter the outputnumlock
 							long scan = KeyboardSystemInteraction.VKCodeToScancode((uint) key.NumLock);
@@ -815,8 +815,7 @@ namespace Tablet.SoftKeyboard.UI
 			Graphics g = Graphics.FromImage(image);
 			foreach (KeyboardButton keyboardButton in this.buttons)
 			{
-				RectangleF innerRectangle = (RectangleF) Rectangle.Empty;
-				innerRectangle = keyboardButton.Path.GetBounds();
+				RectangleF innerRectangle = keyboardButton.Path.GetBounds();
 
 				Byte[] keyboardState = new Byte[256];
 				KbcHook.KbcGetKeyboardState(keyboardState);
@@ -948,7 +947,7 @@ namespace Tablet.SoftKeyboard.UI
 				{
 					case 0x1D: //SCAN_KEYCODE_CTL
 					{
-						if ((state[0xa2] & 0x80) == 0x80)
+						if ((state[Win32Api.VK.LCONTROL] & 0x80) == 0x80)
 						{
 							isDown = true;
 						}
@@ -956,7 +955,7 @@ namespace Tablet.SoftKeyboard.UI
 					}
 					case 0x2A: //SCAN_KEYCODE_SHIFT
 					{
-						if ((state[0xa0] & 0x80) == 0x80)
+						if ((state[Win32Api.VK.LSHIFT] & 0x80) == 0x80)
 						{
 							key.State = KeyState.StickyDown;
 							UpdateOtherShiftKey(key);
@@ -965,7 +964,7 @@ namespace Tablet.SoftKeyboard.UI
 					}
 					case 0x38: //SCAN_KEYCODE_ALT
 					{
-						if ((state[0xa4] & 0x80) == 0x80)
+						if ((state[Win32Api.VK.LMENU] & 0x80) == 0x80)
 						{
 							isDown = true;
 						}
@@ -973,7 +972,7 @@ namespace Tablet.SoftKeyboard.UI
 					}
 					case 0x3A: //SCAN_KEYCODE_CAPS
 					{
-						if (state[0x14] == 1)
+						if (state[Win32Api.VK.CAPITAL] == 1)
 						{
 							isDown = true;
 						}
@@ -981,7 +980,7 @@ namespace Tablet.SoftKeyboard.UI
 					}
 					case 0x45: //SCAN_KEYCODE_NUMLOCK
 					{
-						if (state[0x90] == 1)
+						if (state[Win32Api.VK.NUMLOCK] == 1)
 						{
 							isDown = true;
 						}
@@ -989,7 +988,7 @@ namespace Tablet.SoftKeyboard.UI
 					}
 					case 0x46: //SCAN_KEYCODE_OEM_SCROLL
 					{
-						if (state[0x91] == 1)
+						if (state[Win32Api.VK.SCROLL] == 1)
 						{
 							isDown = true;
 						}
@@ -997,7 +996,7 @@ namespace Tablet.SoftKeyboard.UI
 					}
 					case 0x9D: //SCAN_KEYCODE_RCTL
 					{
-						if ((state[0xa3] & 0x80) == 0x80)
+						if ((state[Win32Api.VK.RCONTROL] & 0x80) == 0x80)
 						{
 							isDown = true;
 						}
@@ -1005,7 +1004,7 @@ namespace Tablet.SoftKeyboard.UI
 					}
 					case 0xB6: //SCAN_KEYCODE_RSHIFT
 					{
-						if ((state[0xa1] & 0x80) == 0x80)
+						if ((state[Win32Api.VK.RSHIFT] & 0x80) == 0x80)
 						{
 							key.State = KeyState.StickyDown;
 							UpdateOtherShiftKey(key);
@@ -1014,7 +1013,7 @@ namespace Tablet.SoftKeyboard.UI
 					}
 					case 0xB8: //SCAN_KEYCODE_RALT
 					{
-						if ((state[0xa5] & 0x80) == 0x80)
+						if ((state[Win32Api.VK.RMENU] & 0x80) == 0x80)
 						{
 							isDown = true;
 						}
@@ -1022,7 +1021,7 @@ namespace Tablet.SoftKeyboard.UI
 					}
 					case 0xDB: //SCAN_KEYCODE_LWIN
 					{
-						if ((state[0x5b] & 0x80) == 0x80)
+						if ((state[Win32Api.VK.LWIN] & 0x80) == 0x80)
 						{
 							isDown = true;
 						}
@@ -1030,7 +1029,7 @@ namespace Tablet.SoftKeyboard.UI
 					}
 					case 0xDC: //SCAN_KEYCODE_RWIN
 					{
-						if ((state[0x5C] & 0x80) == 0x80)
+						if ((state[Win32Api.VK.RWIN] & 0x80) == 0x80)
 						{
 							isDown = true;
 						}
@@ -1054,10 +1053,10 @@ namespace Tablet.SoftKeyboard.UI
 			this.logic.ResetKeyCombinations();
 			this.previousIndex = -1;
 			this.previousState = KeyState.Up;
-			foreach (Key val in this.layoutKeys.Values)
+			foreach (Key key in this.layoutKeys.Values)
 			{
-				val.OutputString = "";
-				val.State = KeyState.Up;
+				key.OutputString = "";
+				key.State = KeyState.Up;
 			}
 			ResetKeyState();
 		}
@@ -1232,7 +1231,7 @@ namespace Tablet.SoftKeyboard.UI
 		void MouseMove(int x, int y)
 		{
 			long position = 0;
-			int val = -1;
+			int keyIndex = -1;
 			KeyState state = KeyState.Hover;
 			if (this.IsMouseDown)
 			{
@@ -1257,14 +1256,13 @@ namespace Tablet.SoftKeyboard.UI
 			{
 				if (this.layout.ScanCodePosition[position, 0] != 0)
 				{
-					// val <- index of the key
-					val = (int) this.layout.ScanCodePosition[position, 1];
+					keyIndex = (int) this.layout.ScanCodePosition[position, 1];
 				}
 
-				if ((this.previousIndex != val)
+				if ((this.previousIndex != keyIndex)
 					|| (this.previousState != state))
 				{
-					if ((this.IsMouseDown == true) && (this.previousIndex != val))
+					if ((this.IsMouseDown == true) && (this.previousIndex != keyIndex))
 					{
 						// select another key while keeping the mouse down...
 						// previousIndex contains the index of the former selected key
@@ -1278,12 +1276,12 @@ namespace Tablet.SoftKeyboard.UI
 						{
 							Render(this.previousIndex, this.previousState, false);
 						}
-						if (val != -1)
+						if (keyIndex != -1)
 						{
-							KeyboardButton button = (KeyboardButton) this.buttons[val];
+							KeyboardButton button = (KeyboardButton) this.buttons[keyIndex];
 							this.logic.SetToolTip(button.Tooltip);
 
-							Render(val, state, true);
+							Render(keyIndex, state, true);
 						}
 						else
 						{
@@ -1306,17 +1304,17 @@ namespace Tablet.SoftKeyboard.UI
 
 			bool canRefresh = false;
 
-			long value = 0;
+			long position = 0;
 			long scanCode = 0;
 			Key keyDefinition = null;
 
-			value = GetPosition(x, y);
-			if ((value < 0) || (value >= this.layout.ScanCodePosition.GetLength(0)))
+			position = GetPosition(x, y);
+			if ((position < 0) || (position >= this.layout.ScanCodePosition.GetLength(0)))
 			{
 				return canRefresh;
 			}
 
-			scanCode = this.layout.ScanCodePosition[value, 0];
+			scanCode = this.layout.ScanCodePosition[position, 0];
 			if (scanCode != 0)
 			{
 				if ((scanCode == this.downScanCode)
@@ -1324,12 +1322,12 @@ namespace Tablet.SoftKeyboard.UI
 				{
 					keyDefinition = KeyFromScanCode(scanCode);
 
-					canRefresh = MouseUp(keyDefinition, value);
+					canRefresh = MouseUp(keyDefinition, position);
 
 					if ((keyDefinition.State & KeyState.Sticky) != KeyState.Sticky)
 					{
 						// manage only key that are NOT sticky
-						int index = (int)this.layout.ScanCodePosition[value, 1];
+						int index = (int)this.layout.ScanCodePosition[position, 1];
 						if (this.isHoverOn)
 						{
 							Render(index, KeyState.Hover, true);
@@ -1359,7 +1357,7 @@ namespace Tablet.SoftKeyboard.UI
 						Render(this.previousIndex, this.previousState, false);
 					}
 
-					int index = (int) this.layout.ScanCodePosition[value, 1];
+					int index = (int) this.layout.ScanCodePosition[position, 1];
 					Render(index, KeyState.Hover, true);
 				}
 			}
@@ -1534,7 +1532,7 @@ namespace Tablet.SoftKeyboard.UI
 										byte[] keyboardState = new byte[256];
 										KbcHook.KbcGetKeyboardState(keyboardState);
 
-										bool isDown = (keyboardState[0x14] == 1);
+										bool isDown = (keyboardState[Win32Api.VK.CAPITAL] == 1);
 
 										if (isDown == true)
 										{
@@ -1788,14 +1786,14 @@ namespace Tablet.SoftKeyboard.UI
 		public override AccessibleObject Navigate(
 			AccessibleNavigation direction)
 		{
-			AccessibleObject account = null;
+			AccessibleObject accessibleObject = null;
 			switch (direction)
 			{
 				case AccessibleNavigation.FirstChild:
 				case AccessibleNavigation.Down:
 				{
 					navigateIndex = 0;
-					account = this.buttons[this.navigateIndex] as AccessibleObject;
+					accessibleObject = this.buttons[this.navigateIndex] as AccessibleObject;
 					break;
 				}
 				case AccessibleNavigation.Right:
@@ -1803,21 +1801,21 @@ namespace Tablet.SoftKeyboard.UI
 				{
 					if (this.Parent != null)
 					{
-						account = this.Parent.Navigate(AccessibleNavigation.Next);
+						accessibleObject = this.Parent.Navigate(AccessibleNavigation.Next);
 					}
 					break;
 				}
 				case AccessibleNavigation.LastChild:
 				{
 					navigateIndex = this.buttons.Count - 1;
-					account = this.buttons[this.navigateIndex] as AccessibleObject;
+					accessibleObject = this.buttons[this.navigateIndex] as AccessibleObject;
 					break;
 				}
 				case AccessibleNavigation.Up:
 				{
 					if (this.Parent != null)
 					{
-						account = this.Parent;
+						accessibleObject = this.Parent;
 					}
 					break;
 				}
@@ -1826,13 +1824,13 @@ namespace Tablet.SoftKeyboard.UI
 				{
 					if (this.Parent != null)
 					{
-						account = this.Parent.Navigate(AccessibleNavigation.Previous);
+						accessibleObject = this.Parent.Navigate(AccessibleNavigation.Previous);
 					}
 					break;
 				}
 			}
 
-			return account;
+			return accessibleObject;
 		}
 
 		/// <summary>

@@ -263,8 +263,8 @@ namespace Win32Api {
 
             do {
                 hwndLast = hwndTemp;
-                // WS_CHILD, GWL_STYLE, GW_OWNER
-                hwndTemp = (0x40000000L & GetWindowLong(hwndLast, -16)) != 0 ?
+                // GWL_STYLE, GW_OWNER
+                hwndTemp = (WS.CHILD & GetWindowLong(hwndLast, -16)) != 0 ?
                     GetParent(hwndLast) : GetWindow(hwndLast, 4);
             } while (hwndTemp != IntPtr.Zero);
 
@@ -315,8 +315,7 @@ namespace Win32Api {
             if (hwnd == IntPtr.Zero)
                 return clientPoint;
 
-            if (!Window.ScreenToClient(hwnd, ref clientPoint)) 
-                return clientPoint;
+            Window.ScreenToClient(hwnd, ref clientPoint);
 
             return clientPoint;
         }        
