@@ -14,7 +14,7 @@ using Xunit;
 namespace SKLibrary.Tests
 {
 	/// <summary>
-	/// The rules that the jobs rest on: the layout parser, the sticky-key levels, the hook's key reports,
+	/// The rules that the keyboard rests on: the layout parser, the sticky-key levels, the hook's key reports,
 	/// the key labels and the fonts that fit them.
 	/// </summary>
 	public class RuleTests

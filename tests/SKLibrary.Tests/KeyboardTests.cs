@@ -13,9 +13,9 @@ using Point = System.Drawing.Point;
 namespace SKLibrary.Tests
 {
 	/// <summary>
-	/// One test for each job of the keyboard (../shared/JOBS.md), run the way a host program runs it.
+	/// One test for each thing the keyboard does, run the way a host program runs it.
 	/// </summary>
-	public class JobTests
+	public class KeyboardTests
 	{
 		static int ColorOf(Brush brush)
 		{
